@@ -1,0 +1,107 @@
+using ChartboostSDK;
+using UnityEngine;
+
+namespace Dorderel
+{
+    [RequireComponent(typeof(AdvertisementManager))]
+    public class ChartboostManager : MonoBehaviour, IAdManager
+    {
+        public int order;
+
+        private InterstitialCallback interstitialCallback;
+        private RewardedAdCallback rewardedAdCallback;
+
+        public int Order => order;
+
+        void Awake()
+        {
+            gameObject.GetComponent<AdvertisementManager>().RegisterAdManager(this);
+        }
+
+        /// <summary>
+        /// Auto-caching lets the SDK reload ads after each show without explicit requests.
+        /// </summary>
+        void Start()
+        {
+            Chartboost.setAutoCacheAds(true);
+            Chartboost.restrictDataCollection(true);
+            Debug.Log("Is Initialized: " + Chartboost.isInitialized());
+        }
+
+        /// <summary>
+        /// Handlers are added on every enable and never removed, so re-enabling the component
+        /// registers them again.
+        /// </summary>
+        void OnEnable()
+        {
+            SetupDelegates();
+        }
+
+        void SetupDelegates()
+        {
+            Chartboost.didInitialize += didInitialize;
+            Chartboost.didFailToLoadRewardedVideo += didFailToLoadRewardedVideo;
+            Chartboost.didCompleteRewardedVideo += didCompleteRewardedVideo;
+        }
+
+        private void didInitialize(bool isInitialized)
+        {
+            Debug.Log("Chartboost initialized = " + isInitialized);
+        }
+
+        private void didFailToLoadRewardedVideo(CBLocation location, CBImpressionError error)
+        {
+            Debug.Log("Chartboost fail to load RW " + error);
+        }
+
+        /// <summary>
+        /// The reward amount comes from the SDK; the currency type is fixed.
+        /// </summary>
+        private void didCompleteRewardedVideo(CBLocation location, int reward)
+        {
+            if (rewardedAdCallback != null)
+            {
+                rewardedAdCallback(AdResult.Finished, "virtual_currency", reward);
+            }
+        }
+
+        #region IAdManager
+
+        public bool isInterstitialReady()
+        {
+            return true;
+        }
+
+        public bool IsRewardedVideoReady()
+        {
+            return true;
+        }
+
+        public void ShowConsentWindow()
+        {
+        }
+
+        /// <summary>
+        /// The stored interstitial callback is never invoked, so the caller's music and analytics
+        /// callbacks do not run after this ad.
+        /// </summary>
+        public void ShowInterstitial(InterstitialCallback resultCallback)
+        {
+            interstitialCallback = resultCallback;
+            Debug.Log("Chartboost::ShowInterstitial");
+            Chartboost.showInterstitial(CBLocation.Default);
+        }
+
+        public void ShowMediationTest()
+        {
+        }
+
+        public void ShowRewardedVideo(RewardedAdCallback resultCallback)
+        {
+            rewardedAdCallback = resultCallback;
+            Chartboost.showRewardedVideo(CBLocation.Default);
+        }
+
+        #endregion
+    }
+}

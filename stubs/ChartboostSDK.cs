@@ -22,6 +22,7 @@ namespace ChartboostSDK
         public static event Action<CBLocation, CBImpressionError> didFailToLoadRewardedVideo;
 #pragma warning restore CS0067
         public static event Action<CBLocation, int> didCompleteRewardedVideo;
+        public static event Action<CBLocation> didCloseInterstitial;
 
         public static void setAutoCacheAds(bool autoCacheAds)
         {
@@ -33,9 +34,8 @@ namespace ChartboostSDK
 
         public static bool isInitialized() => true;
 
-        public static void showInterstitial(CBLocation location)
-        {
-        }
+        public static void showInterstitial(CBLocation location) =>
+            Engine.NextFrame(() => Engine.Raise(didCloseInterstitial, handler => handler(location)));
 
         public static void showRewardedVideo(CBLocation location) =>
             Engine.NextFrame(() => Engine.Raise(didCompleteRewardedVideo, handler => handler(location, 10)));

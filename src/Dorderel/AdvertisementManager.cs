@@ -254,9 +254,13 @@ namespace Dorderel
                 case MediationType.FirstServed:
                     _instance.nextIndexForInterstitial = 0;
                     break;
-                // This index is never wrapped here; the loop above wraps it when it is read.
                 case MediationType.Sequential:
                     _instance.nextIndexForInterstitial++;
+                    if (_instance.nextIndexForInterstitial >= _instance._adManagers.Count)
+                    {
+                        _instance.nextIndexForInterstitial = 0;
+                    }
+
                     break;
                 case MediationType.Random:
                     _instance.nextIndexForInterstitial = UnityEngine.Random.Range(0, _instance._adManagers.Count);

@@ -42,6 +42,7 @@ namespace Dorderel
             Chartboost.didInitialize += didInitialize;
             Chartboost.didFailToLoadRewardedVideo += didFailToLoadRewardedVideo;
             Chartboost.didCompleteRewardedVideo += didCompleteRewardedVideo;
+            Chartboost.didCloseInterstitial += didCloseInterstitial;
         }
 
         private void didInitialize(bool isInitialized)
@@ -65,6 +66,14 @@ namespace Dorderel
             }
         }
 
+        private void didCloseInterstitial(CBLocation location)
+        {
+            if (interstitialCallback != null)
+            {
+                interstitialCallback(AdResult.Finished);
+            }
+        }
+
         #region IAdManager
 
         public bool isInterstitialReady()
@@ -81,10 +90,6 @@ namespace Dorderel
         {
         }
 
-        /// <summary>
-        /// The stored interstitial callback is never invoked, so the caller's music and analytics
-        /// callbacks do not run after this ad.
-        /// </summary>
         public void ShowInterstitial(InterstitialCallback resultCallback)
         {
             interstitialCallback = resultCallback;

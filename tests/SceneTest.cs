@@ -46,6 +46,36 @@ namespace Dorderel.Tests
             return component;
         }
 
+        /// <summary>
+        /// An ads object holding an AdvertisementManager, inactive until the test has added its
+        /// providers.
+        /// </summary>
+        protected GameObject Ads(string inspector = @"{""mediationType"": 1, ""usePrimesSelector"": false}")
+        {
+            var ads = Inactive("Ads");
+            Add<AdvertisementManager>(ads, inspector);
+            return ads;
+        }
+
+        protected GameObject Analytics(string inspector)
+        {
+            var analytics = Inactive("Analytics");
+            Add<AnalyticsManager>(analytics, inspector);
+            Add<FacebookAnalyticsController>(analytics);
+            Add<FirebaseAnalyticsController>(analytics);
+            analytics.SetActive(true);
+            return analytics;
+        }
+
+        protected static void Post(string messageID, params (string key, object value)[] data)
+        {
+            var messageData = new Dictionary<string, object>();
+            Array.ForEach(data, entry => messageData.Add(entry.key, entry.value));
+            MessageManager.main.PostNotification(messageID, null, messageData);
+        }
+
+        protected int Count(string text) => Output.Split(text).Length - 1;
+
         protected static void Play(int frames, float seconds = 0.5f)
         {
             for (var i = 0; i < frames; i++)
@@ -73,6 +103,8 @@ namespace Dorderel.Tests
         public void Dispose()
         {
             objects.ForEach(UnityEngine.Object.Destroy);
+            // What the SDKs left for the next frame goes now, to the destroyed objects' handlers.
+            Engine.PlayFrame(0);
             observers.ForEach(o => MessageManager.main.RemoveObserver(o.Item1, o.Item2));
             PlayerPrefs.DeleteAll();
             Console.SetOut(console);

@@ -17,19 +17,10 @@ namespace UnityEngine
     {
         internal bool destroyed;
 
-        public string name { get; set; }
-
-        public static void Destroy(Object obj)
-        {
-            if (obj is GameObject gameObject)
-            {
-                gameObject.DestroyNow();
-            }
-            else if (!(obj is null))
-            {
-                obj.destroyed = true;
-            }
-        }
+        /// <summary>
+        /// src/ destroys only GameObjects.
+        /// </summary>
+        public static void Destroy(Object obj) => (obj as GameObject)?.DestroyNow();
 
         /// <summary>
         /// No scene is ever loaded here, so every object is kept anyway.
@@ -62,7 +53,6 @@ namespace UnityEngine
 
         public GameObject(string name)
         {
-            this.name = name;
             all.Add(this);
         }
 

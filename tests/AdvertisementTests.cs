@@ -55,18 +55,20 @@ namespace Dorderel.Tests
         }
 
         [Fact]
-        public void TheAdButtonHidesWhenNoInterstitialIsReady()
+        public void TheAdButtonHidesWhileNoInterstitialIsReadyAndShowsOnceOneIs()
         {
             var ads = Ads();
-            Add<HeyZapManager>(ads, Fallback);
+            Add<AdMobManager>(ads, AdMob);
             ads.SetActive(true);
             var button = Inactive("Ad Button");
             Add<AdButton>(button);
             button.SetActive(true);
 
             Play(1);
-
             Assert.False(button.activeSelf);
+
+            Play(2);
+            Assert.True(button.activeSelf);
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 // Stand-in for the Google Mobile Ads SDK (GoogleMobileAds.Api), an ad service that can't be had
 // here: the members that AdMobManager calls. A load ends on the next frame, and fails when the ad
-// unit ID is empty; a shown ad opens at once and ends on the next frame.
+// unit ID is empty or the host is offline; a shown ad opens at once and ends on the next frame.
 using System;
 using UnityEngine;
 
@@ -70,14 +70,14 @@ namespace GoogleMobileAds.Api
                     return;
                 }
 
-                loaded = !string.IsNullOrEmpty(adUnitId);
+                loaded = !string.IsNullOrEmpty(adUnitId) && !Engine.Offline;
                 if (loaded)
                 {
                     Engine.Raise(OnAdLoaded, handler => handler(this, EventArgs.Empty));
                 }
                 else
                 {
-                    var args = new AdFailedToLoadEventArgs { Message = "No ad unit ID" };
+                    var args = new AdFailedToLoadEventArgs { Message = "No fill" };
                     Engine.Raise(OnAdFailedToLoad, handler => handler(this, args));
                 }
             });
@@ -139,8 +139,12 @@ namespace GoogleMobileAds.Api
             Engine.Raise(OnAdStarted, handler => handler(this, EventArgs.Empty));
             Engine.NextFrame(() =>
             {
-                var reward = new Reward { Type = "coins", Amount = 10 };
-                Engine.Raise(OnAdRewarded, handler => handler(this, reward));
+                if (!Engine.ClosesRewardedVideosEarly)
+                {
+                    var reward = new Reward { Type = "coins", Amount = 10 };
+                    Engine.Raise(OnAdRewarded, handler => handler(this, reward));
+                }
+
                 Close();
             });
         }

@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine (UnityEngine), which can't run here. It holds the members that
 // src/ calls, doing what the engine does with them, and the few that a host (example/, tests/)
 // needs to play Unity's part: GameObject.SetActive to create a scene's objects inactive,
-// JsonUtility.FromJsonOverwrite to set their inspector values, and Engine.PlayFrame to play
-// frames. PlayerPrefs are kept in PlayerPrefs.json beside the host's program.
+// JsonUtility.FromJsonOverwrite to set their inspector values, Engine.PlayFrame to play frames,
+// and Engine.Offline and Engine.ClosesRewardedVideosEarly, which the ad stand-ins read, to play
+// the device and the player. PlayerPrefs are kept in PlayerPrefs.json beside the host's program.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -223,6 +224,16 @@ namespace UnityEngine
         static List<Action> nextFrame = new List<Action>();
         static int frame;
         static double time;
+
+        /// <summary>
+        /// For the host, who plays the device and the player too: while offline no ad loads.
+        /// </summary>
+        public static bool Offline { get; set; }
+
+        /// <summary>
+        /// For the host: the player closes each rewarded video before its end.
+        /// </summary>
+        public static bool ClosesRewardedVideosEarly { get; set; }
 
         /// <summary>
         /// Plays one frame: Start, once, on the active components not yet started, then Update,

@@ -32,6 +32,8 @@ namespace Dorderel.Tests
             Post(AdvertisementManager.ShowInterstitialMessageID, ("level", 4), ("callback", (InterstitialCallback) results.Add));
             Assert.Equal(new[] { "AdMob" }, Shown());
             Assert.Equal(new[] { AdvertisementManager.PauseMusicMessageID }, music);
+            // The next ad fails to load, after this one has ended.
+            Engine.Offline = true;
             Play(2);
 
             Assert.Equal(new[] { AdvertisementManager.PauseMusicMessageID, AdvertisementManager.UnpauseMusicMessageID }, music);
@@ -40,18 +42,25 @@ namespace Dorderel.Tests
         }
 
         [Fact]
-        public void ARewardedVideoGivesTheCallerItsReward()
+        public void ARewardedVideoGivesTheCallerItsRewardOnceAndAVideoClosedEarlyIsSkipped()
         {
             var ads = Ads();
             Add<AdMobManager>(ads, AdMob);
             ads.SetActive(true);
             Play(2);
-            (AdResult, string, double)? reward = null;
+            var results = new List<(AdResult, string, double)>();
+            RewardedAdCallback callback = (result, type, amount) => results.Add((result, type, amount));
 
-            Assert.True(AdvertisementManager.ShowRewardedVideo((result, type, amount) => reward = (result, type, amount)));
-            Play(1);
+            Engine.ClosesRewardedVideosEarly = true;
+            Assert.True(AdvertisementManager.ShowRewardedVideo(callback));
+            Play(2);
+            Engine.ClosesRewardedVideosEarly = false;
+            Assert.True(AdvertisementManager.ShowRewardedVideo(callback));
+            // The next video fails to load, after this one has ended.
+            Engine.Offline = true;
+            Play(2);
 
-            Assert.Equal((AdResult.Finished, "coins", 10.0), reward);
+            Assert.Equal(new[] { (AdResult.Skipped, "virtual_currency", 1.0), (AdResult.Finished, "coins", 10.0) }, results);
         }
 
         [Fact]

@@ -26,6 +26,8 @@ namespace Dorderel.Tests
         {
             PlayerPrefs.DeleteAll();
             Debug.isDebugBuild = false;
+            Engine.Offline = false;
+            Engine.ClosesRewardedVideosEarly = false;
             Console.SetOut(output);
         }
 

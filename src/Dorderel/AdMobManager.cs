@@ -242,6 +242,7 @@ namespace Dorderel
             {
                 print("TrackInterstitial: Calling Interstitial Callback");
                 interstitialCallback.Invoke(AdResult.Finished);
+                interstitialCallback = null;
             }
 
             print("HandleAdClosed event received");
@@ -291,11 +292,17 @@ namespace Dorderel
         }
 
         /// <summary>
-        /// Closing does not notify the caller; only the Rewarded event reports Finished, so a video
-        /// closed early gives no callback here.
+        /// The Rewarded event comes first and reports Finished; a video closed before it is
+        /// reported Skipped here.
         /// </summary>
         public void HandleRewardBasedVideoClosed(object sender, EventArgs args)
         {
+            if (rewardedAdCallback != null)
+            {
+                rewardedAdCallback.Invoke(AdResult.Skipped, "virtual_currency", 1);
+                rewardedAdCallback = null;
+            }
+
             RequestRewardBasedVideo();
             print("HandleRewardBasedVideoClosed event received");
         }
@@ -309,6 +316,7 @@ namespace Dorderel
             if (rewardedAdCallback != null)
             {
                 rewardedAdCallback.Invoke(AdResult.Finished, type, amount);
+                rewardedAdCallback = null;
             }
         }
 

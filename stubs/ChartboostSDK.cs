@@ -1,6 +1,7 @@
 // Stand-in for the Chartboost SDK (ChartboostSDK), an ad service that can't be had here: the
 // members that ChartboostManager calls. It counts as initialized from the start, as the real SDK
-// starts from its own settings, so didInitialize never comes; an ad shown ends on the next frame.
+// starts from its own settings, so didInitialize never comes; an ad shown ends on the next frame,
+// or fails to load there when the host is offline.
 using System;
 using UnityEngine;
 
@@ -13,16 +14,19 @@ namespace ChartboostSDK
 
     public enum CBImpressionError
     {
+        InternetUnavailable
     }
 
     public static class Chartboost
     {
-#pragma warning disable CS0067 // Declared for ChartboostManager; the stand-in has no cause to raise them.
+#pragma warning disable CS0067 // Declared for ChartboostManager; the stand-in has no cause to raise it.
         public static event Action<bool> didInitialize;
-        public static event Action<CBLocation, CBImpressionError> didFailToLoadRewardedVideo;
 #pragma warning restore CS0067
+        public static event Action<CBLocation, CBImpressionError> didFailToLoadRewardedVideo;
         public static event Action<CBLocation, int> didCompleteRewardedVideo;
-        public static event Action<CBLocation> didCloseInterstitial;
+        public static event Action<CBLocation> didDismissRewardedVideo;
+        public static event Action<CBLocation, CBImpressionError> didFailToLoadInterstitial;
+        public static event Action<CBLocation> didDismissInterstitial;
 
         public static void setAutoCacheAds(bool autoCacheAds)
         {
@@ -34,10 +38,35 @@ namespace ChartboostSDK
 
         public static bool isInitialized() => true;
 
-        public static void showInterstitial(CBLocation location) =>
-            Engine.NextFrame(() => Engine.Raise(didCloseInterstitial, handler => handler(location)));
+        public static void showInterstitial(CBLocation location) => Engine.NextFrame(() =>
+        {
+            if (Engine.Offline)
+            {
+                Engine.Raise(didFailToLoadInterstitial, handler => handler(location, CBImpressionError.InternetUnavailable));
+            }
+            else
+            {
+                Engine.Raise(didDismissInterstitial, handler => handler(location));
+            }
+        });
 
-        public static void showRewardedVideo(CBLocation location) =>
-            Engine.NextFrame(() => Engine.Raise(didCompleteRewardedVideo, handler => handler(location, 10)));
+        /// <summary>
+        /// A video watched to its end completes, then is dismissed.
+        /// </summary>
+        public static void showRewardedVideo(CBLocation location) => Engine.NextFrame(() =>
+        {
+            if (Engine.Offline)
+            {
+                Engine.Raise(didFailToLoadRewardedVideo, handler => handler(location, CBImpressionError.InternetUnavailable));
+                return;
+            }
+
+            if (!Engine.ClosesRewardedVideosEarly)
+            {
+                Engine.Raise(didCompleteRewardedVideo, handler => handler(location, 10));
+            }
+
+            Engine.Raise(didDismissRewardedVideo, handler => handler(location));
+        });
     }
 }

@@ -116,21 +116,29 @@ namespace Dorderel.Tests
         }
 
         [Fact]
-        public void ChartboostHandsOnTheRewardedAmountAndTheInterstitialsEnd()
+        public void ChartboostHandsOnTheRewardedAmountAndReportsEachAdOnceAsItEndsOrFailsToLoad()
         {
             var ads = Ads();
             Add<ChartboostManager>(ads, @"{""order"": 0}");
             ads.SetActive(true);
             Play(1);
-            double amount = 0;
+            var rewards = new List<(AdResult, double)>();
+            RewardedAdCallback callback = (result, type, reward) => rewards.Add((result, reward));
             var results = new List<AdResult>();
 
-            AdvertisementManager.ShowRewardedVideo((result, type, reward) => amount = reward);
+            AdvertisementManager.ShowRewardedVideo(callback);
+            AdvertisementManager.ShowInterstitial(4, results.Add);
+            Play(1);
+            Engine.ClosesRewardedVideosEarly = true;
+            AdvertisementManager.ShowRewardedVideo(callback);
+            Play(1);
+            Engine.Offline = true;
+            AdvertisementManager.ShowRewardedVideo(callback);
             AdvertisementManager.ShowInterstitial(4, results.Add);
             Play(1);
 
-            Assert.Equal(10, amount);
-            Assert.Equal(new[] { AdResult.Finished }, results);
+            Assert.Equal(new[] { (AdResult.Finished, 10.0), (AdResult.Skipped, 1.0), (AdResult.Failed, 1.0) }, rewards);
+            Assert.Equal(new[] { AdResult.Finished, AdResult.Failed }, results);
         }
 
         [Fact]

@@ -29,12 +29,21 @@ namespace Dorderel
         }
 
         /// <summary>
-        /// Handlers are added on every enable and never removed, so re-enabling the component
-        /// registers them again.
+        /// Handlers are added on every enable and removed on disable, so each is registered once.
         /// </summary>
         void OnEnable()
         {
             SetupDelegates();
+        }
+
+        void OnDisable()
+        {
+            Chartboost.didInitialize -= didInitialize;
+            Chartboost.didFailToLoadRewardedVideo -= didFailToLoadRewardedVideo;
+            Chartboost.didCompleteRewardedVideo -= didCompleteRewardedVideo;
+            Chartboost.didDismissRewardedVideo -= didDismissRewardedVideo;
+            Chartboost.didFailToLoadInterstitial -= didFailToLoadInterstitial;
+            Chartboost.didDismissInterstitial -= didDismissInterstitial;
         }
 
         void SetupDelegates()
@@ -42,7 +51,9 @@ namespace Dorderel
             Chartboost.didInitialize += didInitialize;
             Chartboost.didFailToLoadRewardedVideo += didFailToLoadRewardedVideo;
             Chartboost.didCompleteRewardedVideo += didCompleteRewardedVideo;
-            Chartboost.didCloseInterstitial += didCloseInterstitial;
+            Chartboost.didDismissRewardedVideo += didDismissRewardedVideo;
+            Chartboost.didFailToLoadInterstitial += didFailToLoadInterstitial;
+            Chartboost.didDismissInterstitial += didDismissInterstitial;
         }
 
         private void didInitialize(bool isInitialized)
@@ -53,6 +64,11 @@ namespace Dorderel
         private void didFailToLoadRewardedVideo(CBLocation location, CBImpressionError error)
         {
             Debug.Log("Chartboost fail to load RW " + error);
+            if (rewardedAdCallback != null)
+            {
+                rewardedAdCallback(AdResult.Failed, "virtual_currency", 1);
+                rewardedAdCallback = null;
+            }
         }
 
         /// <summary>
@@ -63,14 +79,38 @@ namespace Dorderel
             if (rewardedAdCallback != null)
             {
                 rewardedAdCallback(AdResult.Finished, "virtual_currency", reward);
+                rewardedAdCallback = null;
             }
         }
 
-        private void didCloseInterstitial(CBLocation location)
+        /// <summary>
+        /// Comes after didCompleteRewardedVideo, so a video dismissed before its end is reported
+        /// Skipped.
+        /// </summary>
+        private void didDismissRewardedVideo(CBLocation location)
+        {
+            if (rewardedAdCallback != null)
+            {
+                rewardedAdCallback(AdResult.Skipped, "virtual_currency", 1);
+                rewardedAdCallback = null;
+            }
+        }
+
+        private void didFailToLoadInterstitial(CBLocation location, CBImpressionError error)
+        {
+            if (interstitialCallback != null)
+            {
+                interstitialCallback(AdResult.Failed);
+                interstitialCallback = null;
+            }
+        }
+
+        private void didDismissInterstitial(CBLocation location)
         {
             if (interstitialCallback != null)
             {
                 interstitialCallback(AdResult.Finished);
+                interstitialCallback = null;
             }
         }
 

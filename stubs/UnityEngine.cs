@@ -338,6 +338,20 @@ namespace UnityEngine
         }
     }
 
+    public enum RuntimePlatform
+    {
+        Android,
+        IPhonePlayer
+    }
+
+    public static class Application
+    {
+        /// <summary>
+        /// The device that the host plays: Android unless it says otherwise.
+        /// </summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
+    }
+
     public static class Debug
     {
         public static bool isDebugBuild { get; set; }

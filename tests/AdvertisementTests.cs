@@ -116,6 +116,19 @@ namespace Dorderel.Tests
         }
 
         [Fact]
+        public void OnAnAppleDeviceAdMobAndUnityAdsTakeTheirAppleSettings()
+        {
+            Application.platform = RuntimePlatform.IPhonePlayer;
+            var ads = Ads();
+            var adMob = Add<AdMobManager>(ads, @"{""order"": 0, ""iosInterstitialUnitID"": ""unit/3"", ""iosRewardedAdUnitID"": ""unit/4""}");
+            var unityAds = Add<UnityAdsManager>(ads, @"{""order"": 1, ""appleGameId"": ""1000002""}");
+            ads.SetActive(true);
+            Play(2);
+
+            Assert.True(adMob.isInterstitialReady() && adMob.IsRewardedVideoReady() && unityAds.isInterstitialReady());
+        }
+
+        [Fact]
         public void ChartboostHandsOnTheRewardedAmountAndReportsEachAdOnceAsItEndsOrFailsToLoad()
         {
             var ads = Ads();

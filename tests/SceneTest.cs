@@ -26,6 +26,7 @@ namespace Dorderel.Tests
         {
             PlayerPrefs.DeleteAll();
             Debug.isDebugBuild = false;
+            Application.platform = RuntimePlatform.Android;
             Engine.Offline = false;
             Engine.ClosesRewardedVideosEarly = false;
             Console.SetOut(output);

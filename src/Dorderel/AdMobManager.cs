@@ -106,8 +106,8 @@ namespace Dorderel
         {
             isDebugBuild = Debug.isDebugBuild;
             print("DebugBuild = " + isDebugBuild);
-            // The Android app ID is used on every platform; the iOS settings are not read here.
-            string appId = androidAppID;
+            // An Apple device takes the iOS settings, any other the Android ones.
+            string appId = Application.platform == RuntimePlatform.IPhonePlayer ? iosAppID : androidAppID;
             MobileAds.SetiOSAppPauseOnBackground(true);
 
             // Initialize the Google Mobile Ads SDK.
@@ -150,7 +150,9 @@ namespace Dorderel
             // Debug builds use the public test unit rather than the configured one.
             string adUnitId = isDebugBuild
                               ? "ca-app-pub-3940256099942544/1033173712"
-                              : androidInterstitialUnitID;
+                              : Application.platform == RuntimePlatform.IPhonePlayer
+                                  ? iosInterstitialUnitID
+                                  : androidInterstitialUnitID;
 
             // Each request builds a new ad object, so the previous one is destroyed to release its
             // native side and handlers.
@@ -188,7 +190,9 @@ namespace Dorderel
         {
             string adUnitId = isDebugBuild
                               ? "ca-app-pub-3940256099942544/5224354917"
-                              : androidRewardedAdUnitID;
+                              : Application.platform == RuntimePlatform.IPhonePlayer
+                                  ? iosRewardedAdUnitID
+                                  : androidRewardedAdUnitID;
 
             print("RequestRewardBaseVideo " + adUnitId);
 

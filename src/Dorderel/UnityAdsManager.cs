@@ -37,7 +37,8 @@ namespace Dorderel
 
         void Start()
         {
-            Monetization.Initialize(googleGameId, Debug.isDebugBuild);
+            Monetization.Initialize(Application.platform == RuntimePlatform.IPhonePlayer ? appleGameId : googleGameId,
+                                    Debug.isDebugBuild);
         }
 
         /// <summary>

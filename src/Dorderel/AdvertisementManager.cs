@@ -209,7 +209,7 @@ namespace Dorderel
                 if (result == AdResult.Finished)
                 {
                     //Llamamos al sistema de analytics
-                    MessageManager.main.PostNotification("AnalyticsManager.TrackInterstitial");
+                    MessageManager.main.PostNotification(AnalyticsManager.TrackInterstitialMessageID);
                 }
 
                 //Volvemos a poner la música
@@ -315,7 +315,7 @@ namespace Dorderel
             var resultCallback = new RewardedAdCallback(delegate(AdResult result, string type, double amount)
             {
                 //Llamamos al sistema de analytics
-                MessageManager.main.PostNotification("AnalyticsManager.TrackRewardedVideo");
+                MessageManager.main.PostNotification(AnalyticsManager.TrackRewardedVideoMessageID);
 
                 //Volvemos a poner la música
                 MessageManager.main.PostNotification(UnpauseMusicMessageID);

@@ -61,8 +61,7 @@ namespace Dorderel
             this.resultCallback = resultCallback;
             if (Monetization.IsReady(rewardedVideoPlacement))
             {
-                ShowAdPlacementContent ad = null;
-                ad = Monetization.GetPlacementContent(rewardedVideoPlacement) as ShowAdPlacementContent;
+                var ad = Monetization.GetPlacementContent(rewardedVideoPlacement) as ShowAdPlacementContent;
 
                 // If the placement is not show content, no callback fires.
                 if (ad != null)
@@ -116,8 +115,7 @@ namespace Dorderel
             }
 
             interstitialCallback = resultCallback;
-            ShowAdPlacementContent ad = null;
-            ad = Monetization.GetPlacementContent(interstitialVideoPlacement) as ShowAdPlacementContent;
+            var ad = Monetization.GetPlacementContent(interstitialVideoPlacement) as ShowAdPlacementContent;
 
             ad?.Show(HandleShowResultInterstitial);
         }

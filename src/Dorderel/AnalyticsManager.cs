@@ -262,7 +262,7 @@ namespace Dorderel
             movesAddedObserver = delegate( Message message ) {
 
                 if (message.ID != TrackMovesAddedMessageID)
-                return;
+                    return;
 
                 TrackMovesAdded();
 
@@ -286,21 +286,21 @@ namespace Dorderel
                 object coins;
                 message.data.TryGetValue("coins", out coins);
 
-                string o = origin as string;
-                if ( null == o )
+                string originName = origin as string;
+                if ( null == originName )
                     return;
 
-                int c = 0;
+                int coinCount = 0;
                 try
                 {
-                    c = (int)coins;
+                    coinCount = (int)coins;
                 }
                 catch
                 {
                     Debug.LogWarning("AnalyticsManager.TrackObtainedCoins: Incorrect obtained coins format");
                 }
 
-                TrackObtainedCoins( o, c );
+                TrackObtainedCoins( originName, coinCount );
                 
             };
             MessageManager.main.AddObserver( TrackObtainedCoinsMessageID, coinsAddedObserver );
@@ -324,27 +324,27 @@ namespace Dorderel
                 object currency;
                 message.data.TryGetValue("currency", out currency);
 
-                string b = bundleID as string;
-                if ( null == b )
+                string bundleName = bundleID as string;
+                if ( null == bundleName )
                     return;
 
-                float p = 0f;
+                float priceAmount = 0f;
                 try
                 {
                     // Unboxing needs an exact boxed float, so a double or int price is logged as
                     // 0.
-                    p = (float)price;
+                    priceAmount = (float)price;
                 }
                 catch
                 {
                     Debug.LogWarning("AnalyticsManager.TrackIAP: Incorrect price format");
                 }
                 
-                string c = currency as string;
-                if ( null == c )
-                    c = "$$";
+                string currencyCode = currency as string;
+                if ( null == currencyCode )
+                    currencyCode = "$$";
 
-                TrackIAP( b, p, c );
+                TrackIAP( bundleName, priceAmount, currencyCode );
 
             };
             MessageManager.main.AddObserver( TrackIAPMessageID, iapObserver );

@@ -75,8 +75,7 @@ namespace Dorderel
 
         public void ShowRewardedVideo(RewardedAdCallback resultCallback)
         {
-            if (IsRewardedVideoReady()
-            )
+            if (IsRewardedVideoReady())
             {
                 rewardedAdCallback = resultCallback;
                 rewardBasedVideo.Show();

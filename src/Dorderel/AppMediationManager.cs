@@ -39,18 +39,14 @@ namespace Dorderel
 
         public void ShowInterstitial(InterstitialCallback resultCallback)
         {
-           
         }
 
         public void ShowRewardedVideo(RewardedAdCallback resultCallback)
         {
-          }
-      
-
+        }
 
         public void ShowConsentWindow()
         {
-          
         }
 
         public void ShowMediationTest()

@@ -19,7 +19,7 @@ namespace Dorderel
         public string interstitialVideoPlacement = "video";
 
         private bool wasNotReady;
-        private RewardedAdCallback resultCallback;
+        private RewardedAdCallback rewardedAdCallback;
         private Dictionary<ShowResult, AdResult> _conversionTable = new Dictionary<ShowResult, AdResult>
         {
             {ShowResult.Finished, AdResult.Finished},
@@ -58,7 +58,7 @@ namespace Dorderel
 
         public void ShowRewardedVideo(RewardedAdCallback resultCallback)
         {
-            this.resultCallback = resultCallback;
+            rewardedAdCallback = resultCallback;
             if (Monetization.IsReady(rewardedVideoPlacement))
             {
                 var ad = Monetization.GetPlacementContent(rewardedVideoPlacement) as ShowAdPlacementContent;
@@ -78,10 +78,10 @@ namespace Dorderel
 
         void HandleShowResult(ShowResult result)
         {
-            if (resultCallback != null)
+            if (rewardedAdCallback != null)
             {
                 // Every ShowResult value has a mapping, so the lookup cannot miss.
-                resultCallback(_conversionTable[result], "virtual_currency", 1);
+                rewardedAdCallback(_conversionTable[result], "virtual_currency", 1);
             }
         }
 
